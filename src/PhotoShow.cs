@@ -34,6 +34,8 @@ namespace Jaltevo.PhotoBooth.WinForm
 
         public Action<string> LogStatus { get; set; }
 
+        private static readonly string[] allowedExtensions = { ".JPG", ".PNG", ".JPEG"};
+
         public PhotoShow(string directoryPath, string pubDirectoryPath, int pubEachXPhotos, IMessageDownloader downloader, int downloadPhotosIntervalSeconds, int showPhotosIntervalSeconds, int showPubPhotosIntervalSeconds)
         {
             LogStatus = Console.WriteLine;
@@ -55,9 +57,8 @@ namespace Jaltevo.PhotoBooth.WinForm
             Directory.CreateDirectory(directoryPath);
             Directory.CreateDirectory(Path.Combine(directoryPath, "Modified"));
 
-            // Only .JPG files are reloaded at startup, while downloads also accept PNG and JPEG.
-            // Those other types stay out of the cycle after a restart.
-            AllPhotosToShow.AddRange(Directory.EnumerateFiles(Path.Combine(directoryPath, "Modified")).Where(img => Path.GetExtension(img).Equals(".JPG", StringComparison.InvariantCultureIgnoreCase) ));            
+            // The photos of every type that downloads accept are reloaded at startup.
+            AllPhotosToShow.AddRange(Directory.EnumerateFiles(Path.Combine(directoryPath, "Modified")).Where(img => allowedExtensions.Contains(Path.GetExtension(img).ToUpper())));            
 
             Directory.CreateDirectory(pubDirectoryPath);
             PubPhotosToShow.AddRange(Directory.EnumerateFiles(pubDirectoryPath).Where(img => Path.GetExtension(img).Equals(".JPG", StringComparison.InvariantCultureIgnoreCase)));            
@@ -146,8 +147,6 @@ namespace Jaltevo.PhotoBooth.WinForm
 
         private void DownloadPhotos_Tick(object sender, EventArgs e)
         {
-            string[] allowedExtensions = { ".JPG", ".PNG", ".JPEG"};
-
             // The timer is stopped while the download runs so that a slow fetch cannot let ticks
             // pile up, and it is restarted at the end whatever happens.
             Timer T = sender as Timer;
