@@ -10,7 +10,8 @@ mkdir -p "$DIR/run" "$MAILDIR/new" "$MAILDIR/cur" "$MAILDIR/tmp"
 chmod 755 "$DIR"
 chown -R dovecot:dovecot "$DIR/mail"
 if [ ! -f "$DIR/cert.pem" ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost \
+  # Mono's store names a certificate by its subject, so each one gets a subject of its own.
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=localhost/O=Photo booth $(date +%s%N)" \
     -addext subjectAltName=DNS:localhost -keyout "$DIR/key.pem" -out "$DIR/cert.pem" 2>/dev/null
   cert-sync --user "$DIR/cert.pem" >/dev/null
 fi
