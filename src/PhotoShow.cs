@@ -229,8 +229,18 @@ namespace Jaltevo.PhotoBooth.WinForm
             if (imgToShow != null)
             {
                 // Every image is EXIF-rotated again at display time because the stored copy may
-                // still carry the orientation tag.
-                this.MainForm.BackgroundImage = Rotate(new Bitmap(imgToShow));
+                // still carry the orientation tag. A photo that cannot be read is logged and the
+                // previous picture stays until the next tick; else the previous one is released.
+                try
+                {
+                    Image previousImage = this.MainForm.BackgroundImage;
+                    this.MainForm.BackgroundImage = Rotate(new Bitmap(imgToShow));
+                    previousImage?.Dispose();
+                }
+                catch (Exception ex)
+                {
+                    LogStatus(ex.Message);
+                }
             }
             T.Start();
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -46,8 +47,11 @@ namespace Jaltevo.PhotoBooth.WinForm.Tests
             TestFiles.Photo(Path.Combine(dir, "Modified", "b.png"), 120, 60);
             TestFiles.Photo(Path.Combine(dir, "Modified", "c.jpg"), 60, 140, orientation6: true);
             File.WriteAllText(Path.Combine(dir, "Modified", "notes.txt"), "not a photo");
+            File.WriteAllText(Path.Combine(dir, "Modified", "broken.jpg"), "not a photo");
             var shown = new List<(Size size, int interval)>();
             var show = Show(dir, shown);
+            var images = new List<Image>();
+            show.MainForm.BackgroundImageChanged += (s, e) => images.Add(show.MainForm.BackgroundImage);
 
             show.ShowForm(true);
             TestFiles.Pump(() => shown.Count >= 4);
@@ -57,6 +61,8 @@ namespace Jaltevo.PhotoBooth.WinForm.Tests
             Assert.All(shown, p => Assert.Equal(60, p.size.Height));
             Assert.All(shown, p => Assert.Equal(1000, p.interval));
             Assert.Equal(shown[0], shown[3]);
+            // An unreadable photo is passed over; each picture is released once the next one shows.
+            Assert.All(images.Take(images.Count - 1), i => Assert.Throws<ArgumentException>(() => i.Width));
         }
 
         [Fact]
