@@ -326,54 +326,64 @@ namespace Jaltevo.PhotoBooth.WinForm
 
             try
             {
-                MemoryStream ms = new MemoryStream();
+                using (MemoryStream ms = new MemoryStream())
+                using (Image image = Image.FromFile(inputFilePath))
+                {
+                    // Rotation happens before drawing, so the text lands at the bottom of the upright
+                    // picture.
+                    Rotate(image); //Auto-rotate
+                    using (StringFormat format = new StringFormat())
+                    using (Graphics graphics = Graphics.FromImage(image))
+                    {
+                        // Far alignment anchors the caption by its right edge at lPos, which is the full
+                        // image width, so the text ends at the right border.
+                        format.Alignment = StringAlignment.Far;
+                        graphics.SmoothingMode = SmoothingMode.AntiAlias;
 
-                Image image = Image.FromFile(inputFilePath);
-                // Rotation happens before drawing, so the text lands at the bottom of the upright
-                // picture.
-                Rotate(image); //Auto-rotate
-                StringFormat format = new StringFormat();
+                        #region Imprime le texte en bas à droite
+                        //font size
+                        fontSizeOffset = image.Size.Width * (TextSizeFactor / 100.0f);
+                        //Left Position
+                        lPos = (float)((image.Size.Width));
 
-                Graphics graphics = Graphics.FromImage(image);
-                // Far alignment anchors the caption by its right edge at lPos, which is the full
-                // image width, so the text ends at the right border.
-                format.Alignment = StringAlignment.Far;
-                graphics.SmoothingMode = SmoothingMode.AntiAlias;
+                        vOffset = fontSizeOffset * 1.3F;
+                        //Top Position
+                        tPos = (float)((image.Size.Height - vOffset));
+                        //Offset of the drop shadow effect
+                        float effectOffset = (float)((fontSizeOffset / 20));
+                        //draw the text on the image
+                        using (Font font = new Font("Verdana", fontSizeOffset, FontStyle.Regular, GraphicsUnit.Pixel))
+                        using (SolidBrush textBrush = new SolidBrush(TextColor), shadowBrush = new SolidBrush(TextShadow))
+                        {
+                            graphics.DrawString(TextToAdd, font, textBrush, new PointF(lPos, tPos), format);
+                            graphics.DrawString(TextToAdd, font, shadowBrush, new PointF(lPos + effectOffset, tPos + effectOffset), format);
+                        }
+                        #endregion
 
-                #region Imprime le texte en bas à droite
-                //font size
-                fontSizeOffset = image.Size.Width * (TextSizeFactor / 100.0f);
-                //Left Position
-                lPos = (float)((image.Size.Width));
+                        #region  Imprime le texte en bas à gauche
+                        //font size
+                        fontSizeOffset = image.Size.Width * (TextSizeFactor / 100.0f);
+                        //Left Position
+                        lPos = (float)((image.Size.Width * 0.01));
 
-                vOffset = fontSizeOffset * 1.3F;
-                //Top Position
-                tPos = (float)((image.Size.Height - vOffset));
-                //Offset of the drop shadow effect
-                float effectOffset = (float)((fontSizeOffset / 20));
-                //draw the text on the image
-                graphics.DrawString(TextToAdd, new Font("Verdana", fontSizeOffset, FontStyle.Regular, GraphicsUnit.Pixel), new SolidBrush(TextColor), new PointF(lPos, tPos), format);
-                graphics.DrawString(TextToAdd, new Font("Verdana", fontSizeOffset, FontStyle.Regular, GraphicsUnit.Pixel), new SolidBrush(TextShadow), new PointF(lPos + effectOffset, tPos + effectOffset), format);
-                #endregion
+                        vOffset = fontSizeOffset * 1.3F;
+                        //Top Position
+                        tPos = (float)((image.Size.Height - vOffset));
+                        //Offset of the drop shadow effect
+                        effectOffset = (float)((fontSizeOffset / 20));
+                        //draw the text on the image
+                        using (Font font = new Font("Verdana", fontSizeOffset, FontStyle.Regular, GraphicsUnit.Pixel))
+                        using (SolidBrush textBrush = new SolidBrush(TextColorTop), shadowBrush = new SolidBrush(TextShadowTop))
+                        {
+                            graphics.DrawString(text2, font, textBrush, new PointF(lPos, tPos));
+                            graphics.DrawString(text2, font, shadowBrush, new PointF(lPos + effectOffset, tPos + effectOffset));
+                        }
+                        #endregion
+                    }
 
-                #region  Imprime le texte en bas à gauche
-                //font size
-                fontSizeOffset = image.Size.Width * (TextSizeFactor / 100.0f);
-                //Left Position
-                lPos = (float)((image.Size.Width * 0.01));
-
-                vOffset = fontSizeOffset * 1.3F;
-                //Top Position
-                tPos = (float)((image.Size.Height - vOffset));
-                //Offset of the drop shadow effect
-                effectOffset = (float)((fontSizeOffset / 20));
-                //draw the text on the image
-                graphics.DrawString(text2, new Font("Verdana", fontSizeOffset, FontStyle.Regular, GraphicsUnit.Pixel), new SolidBrush(TextColorTop), new PointF(lPos, tPos));
-                graphics.DrawString(text2, new Font("Verdana", fontSizeOffset, FontStyle.Regular, GraphicsUnit.Pixel), new SolidBrush(TextShadowTop), new PointF(lPos + effectOffset, tPos + effectOffset));
-                #endregion
-
-                //save to disk
-                image.Save(outPutFilePath);
+                    //save to disk
+                    image.Save(outPutFilePath);
+                }
 
                 return outPutFilePath;
             }
