@@ -166,8 +166,19 @@ namespace Jaltevo.PhotoBooth.WinForm
 
                     List<string> imgsModified = new List<string>();                    
                     // The third tuple item is passed to Format but has no placeholder, so the
-                    // caption shows only the sender.
-                    newAttachments.ToList().ForEach(t => imgsModified.Add(ModifyImage(t.Item1, string.Format("Photo envoyée par {0} ", t.Item2, t.Item3), 2.5f, EventText)));
+                    // caption shows only the sender. A photo that cannot be read is logged and
+                    // the others of the fetch are still shown.
+                    newAttachments.ToList().ForEach(t =>
+                    {
+                        try
+                        {
+                            imgsModified.Add(ModifyImage(t.Item1, string.Format("Photo envoyée par {0} ", t.Item2, t.Item3), 2.5f, EventText));
+                        }
+                        catch (Exception ex)
+                        {
+                            LogStatus(ex.Message);
+                        }
+                    });
                     NewPhotosToShow.AddRange(imgsModified);
                 }
                 catch (Exception ex)

@@ -63,7 +63,7 @@ namespace Jaltevo.PhotoBooth.WinForm.Tests
             var dir = TestFiles.NewFolder();
             TestFiles.Photo(Path.Combine(dir, "Modified", "old.jpg"), 100, 60);
             var photo = File.ReadAllBytes(TestFiles.Photo(Path.Combine(TestFiles.NewFolder(), "new.jpg"), 150, 60));
-            EmptyInbox((TestFiles.Mail("Eve", ("new.jpg", photo), ("notes.txt", new byte[] { 65 })), MessageFlags.None)).Dispose();
+            EmptyInbox((TestFiles.Mail("Eve", ("broken.jpg", new byte[] { 65 }), ("new.jpg", photo), ("notes.txt", new byte[] { 65 })), MessageFlags.None)).Dispose();
             var shown = new List<(Size size, int interval)>();
             var show = PhotoShowTests.Show(dir, shown, downloadSeconds: 1, showPhotosSeconds: 2);
             var log = new List<string>();
@@ -73,8 +73,8 @@ namespace Jaltevo.PhotoBooth.WinForm.Tests
             TestFiles.Pump(() => shown.Count >= 3);
             show.CloseForm();
 
-            // First the new photo, then the rotation, which holds it too.
-            Assert.Empty(log);
+            // The unreadable photo is logged; first the new photo, then the rotation, which holds it too.
+            Assert.Single(log);
             Assert.Equal(150, shown[0].size.Width);
             Assert.Equal(new[] { 100, 150 }, shown.Take(3).Select(p => p.size.Width).Distinct().OrderBy(w => w));
             var modified = Directory.GetFiles(Path.Combine(dir, "Modified")).Select(Path.GetFileName).OrderBy(n => n).ToList();
