@@ -12,8 +12,8 @@ namespace Jaltevo.PhotoBooth.WinForm
     class PhotoShow
     {
         public Form MainForm { get; set; }
-        public Timer Timer1 { get; set; }
-        public Timer Timer2 { get; set; }
+        public Timer DownloadPhotosTimer { get; set; }
+        public Timer ShowPhotosTimer { get; set; }
         public List<string> NewPhotosToShow { get; set; }
         public List<string> AllPhotosToShow { get; set; }
         public int AllPhotosToShowIndex { get; set; }
@@ -43,8 +43,8 @@ namespace Jaltevo.PhotoBooth.WinForm
             this.PubDirectoryPath = pubDirectoryPath;
             this.PubEachXPhotos = pubEachXPhotos;
             this.MainForm = new Form();
-            this.Timer1 = new Timer();
-            this.Timer2 = new Timer();
+            this.DownloadPhotosTimer = new Timer();
+            this.ShowPhotosTimer = new Timer();
             this.NewPhotosToShow = new List<string>();
             this.AllPhotosToShow = new List<string>();
             this.PubPhotosToShow = new List<string>();
@@ -105,12 +105,12 @@ namespace Jaltevo.PhotoBooth.WinForm
             this.MainForm.BackColor = Color.Black;
             this.MainForm.BackgroundImageLayout = ImageLayout.Zoom;
             
-            // Paramétres du Timer 1
-            Timer1.Interval = this.DownloadPhotosIntervalSeconds * 1000;
-            Timer1.Tick += new System.EventHandler(this.DownloadPhotos_Tick);
-            // Paramétres du Timer 2
-            Timer2.Interval = this.ShowPhotosIntervalSeconds * 1000;
-            Timer2.Tick += new System.EventHandler(this.ShowPhotos_Tick);
+            // Paramétres du DownloadPhotosTimer
+            DownloadPhotosTimer.Interval = this.DownloadPhotosIntervalSeconds * 1000;
+            DownloadPhotosTimer.Tick += new System.EventHandler(this.DownloadPhotos_Tick);
+            // Paramétres du ShowPhotosTimer
+            ShowPhotosTimer.Interval = this.ShowPhotosIntervalSeconds * 1000;
+            ShowPhotosTimer.Tick += new System.EventHandler(this.ShowPhotos_Tick);
         }
 
         public void RunForm(bool firstScreen)
@@ -131,13 +131,13 @@ namespace Jaltevo.PhotoBooth.WinForm
 
         public void StopForm()
         {
-            this.Timer1.Stop();
-            this.Timer2.Stop();
+            this.DownloadPhotosTimer.Stop();
+            this.ShowPhotosTimer.Stop();
         }
         public void StartForm()
         {
-            this.Timer1.Start();
-            this.Timer2.Start();
+            this.DownloadPhotosTimer.Start();
+            this.ShowPhotosTimer.Start();
         }
         public void CloseForm()
         {

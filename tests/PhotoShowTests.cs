@@ -17,7 +17,7 @@ namespace Jaltevo.PhotoBooth.WinForm.Tests
         internal static PhotoShow Show(string dir, List<(Size size, int interval)> shown, int pubEachXPhotos = 3, int downloadSeconds = 3600, int showPhotosSeconds = 1)
         {
             var show = new PhotoShow(dir, Path.Combine(dir, "Pub"), pubEachXPhotos, new ImapMessageDownloader(dir), downloadSeconds, showPhotosSeconds, 2);
-            show.MainForm.BackgroundImageChanged += (s, e) => shown.Add((show.MainForm.BackgroundImage.Size, show.Timer2.Interval));
+            show.MainForm.BackgroundImageChanged += (s, e) => shown.Add((show.MainForm.BackgroundImage.Size, show.ShowPhotosTimer.Interval));
             return show;
         }
 
@@ -32,11 +32,11 @@ namespace Jaltevo.PhotoBooth.WinForm.Tests
             Assert.Equal(FormBorderStyle.None, show.MainForm.FormBorderStyle);
             Assert.Equal(Screen.AllScreens.Last().Bounds, show.MainForm.Bounds);
             Assert.Equal(Color.Black, show.MainForm.BackColor);
-            Assert.True(show.Timer1.Enabled && show.Timer2.Enabled);
+            Assert.True(show.DownloadPhotosTimer.Enabled && show.ShowPhotosTimer.Enabled);
 
             show.CloseForm();
             Assert.False(show.MainForm.Visible);
-            Assert.False(show.Timer1.Enabled || show.Timer2.Enabled);
+            Assert.False(show.DownloadPhotosTimer.Enabled || show.ShowPhotosTimer.Enabled);
         }
 
         [Fact]
