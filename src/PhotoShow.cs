@@ -306,25 +306,20 @@ namespace Jaltevo.PhotoBooth.WinForm
         /// <param name="fileNameWithPath">image sur lequel il est nécessaire d'ajouter du texte</param>
         /// <param name="TextToAdd">texte a ajouter</param>
         /// <param name="TextSizeFactor">pourcentage permetant de déterminer la taille de la police</param>
+        /// <param name="eventText">texte a ajouter en bas à gauche</param>
         /// <returns>le chemin de l'image modifiée</returns>
-        public static String ModifyImage(string fileNameWithPath, string TextToAdd, float TextSizeFactor,string text2)
+        public static String ModifyImage(string fileNameWithPath, string TextToAdd, float TextSizeFactor, string eventText)
         {
-            string inputFilePath;
             string fileDir = Path.GetDirectoryName(fileNameWithPath);
             // The annotated copy goes into a "Modified" folder next to the source file. The
             // constructor reloads that folder at startup, so the downloader has to save
             // attachments into DirectoryPath for them to reappear after a restart.
             string outPutFilePath = Path.Combine(fileDir, "Modified", Path.GetFileName(fileNameWithPath));
-            inputFilePath = fileNameWithPath;
             Color TextColor = Color.FromArgb(90, 255, 255, 255);
             Color TextShadow = Color.FromArgb(180, 0, 0, 0);
-            Color TextColorTop = Color.FromArgb(90, 255, 255, 255);
-            Color TextShadowTop = Color.FromArgb(180, 0, 0, 0);
-            float lPos, tPos, vOffset, fontSizeOffset;
-            bool useEffect = true;
-
-            TextColorTop = Color.FromArgb(255, 0, 255, 0); //ARGB 100% Green
-            TextShadowTop = Color.FromArgb(255, 255, 0, 0); //ARGB 100% Red
+            Color TextColorLeft = Color.FromArgb(255, 0, 255, 0); //ARGB 100% Green
+            Color TextShadowLeft = Color.FromArgb(255, 255, 0, 0); //ARGB 100% Red
+            float lPos, tPos, vOffset, fontSize;
 
             TextToAdd = TextToAdd.Replace("(C)", "\u00a9");
 
@@ -335,73 +330,65 @@ namespace Jaltevo.PhotoBooth.WinForm
             if (File.Exists(outPutFilePath))
                 File.Delete(outPutFilePath);
 
-            try
+            using (Image image = Image.FromFile(fileNameWithPath))
             {
-                using (MemoryStream ms = new MemoryStream())
-                using (Image image = Image.FromFile(inputFilePath))
+                // Rotation happens before drawing, so the text lands at the bottom of the upright
+                // picture.
+                Rotate(image); //Auto-rotate
+                using (StringFormat format = new StringFormat())
+                using (Graphics graphics = Graphics.FromImage(image))
                 {
-                    // Rotation happens before drawing, so the text lands at the bottom of the upright
-                    // picture.
-                    Rotate(image); //Auto-rotate
-                    using (StringFormat format = new StringFormat())
-                    using (Graphics graphics = Graphics.FromImage(image))
+                    // Far alignment anchors the caption by its right edge at lPos, which is the full
+                    // image width, so the text ends at the right border.
+                    format.Alignment = StringAlignment.Far;
+                    graphics.SmoothingMode = SmoothingMode.AntiAlias;
+
+                    #region Imprime le texte en bas à droite
+                    //font size
+                    fontSize = image.Size.Width * (TextSizeFactor / 100.0f);
+                    //Left Position
+                    lPos = image.Size.Width;
+
+                    vOffset = fontSize * 1.3F;
+                    //Top Position
+                    tPos = image.Size.Height - vOffset;
+                    //Offset of the drop shadow effect
+                    float effectOffset = fontSize / 20;
+                    //draw the text on the image
+                    using (Font font = new Font("Verdana", fontSize, FontStyle.Regular, GraphicsUnit.Pixel))
+                    using (SolidBrush textBrush = new SolidBrush(TextColor), shadowBrush = new SolidBrush(TextShadow))
                     {
-                        // Far alignment anchors the caption by its right edge at lPos, which is the full
-                        // image width, so the text ends at the right border.
-                        format.Alignment = StringAlignment.Far;
-                        graphics.SmoothingMode = SmoothingMode.AntiAlias;
-
-                        #region Imprime le texte en bas à droite
-                        //font size
-                        fontSizeOffset = image.Size.Width * (TextSizeFactor / 100.0f);
-                        //Left Position
-                        lPos = (float)((image.Size.Width));
-
-                        vOffset = fontSizeOffset * 1.3F;
-                        //Top Position
-                        tPos = (float)((image.Size.Height - vOffset));
-                        //Offset of the drop shadow effect
-                        float effectOffset = (float)((fontSizeOffset / 20));
-                        //draw the text on the image
-                        using (Font font = new Font("Verdana", fontSizeOffset, FontStyle.Regular, GraphicsUnit.Pixel))
-                        using (SolidBrush textBrush = new SolidBrush(TextColor), shadowBrush = new SolidBrush(TextShadow))
-                        {
-                            graphics.DrawString(TextToAdd, font, textBrush, new PointF(lPos, tPos), format);
-                            graphics.DrawString(TextToAdd, font, shadowBrush, new PointF(lPos + effectOffset, tPos + effectOffset), format);
-                        }
-                        #endregion
-
-                        #region  Imprime le texte en bas à gauche
-                        //font size
-                        fontSizeOffset = image.Size.Width * (TextSizeFactor / 100.0f);
-                        //Left Position
-                        lPos = (float)((image.Size.Width * 0.01));
-
-                        vOffset = fontSizeOffset * 1.3F;
-                        //Top Position
-                        tPos = (float)((image.Size.Height - vOffset));
-                        //Offset of the drop shadow effect
-                        effectOffset = (float)((fontSizeOffset / 20));
-                        //draw the text on the image
-                        using (Font font = new Font("Verdana", fontSizeOffset, FontStyle.Regular, GraphicsUnit.Pixel))
-                        using (SolidBrush textBrush = new SolidBrush(TextColorTop), shadowBrush = new SolidBrush(TextShadowTop))
-                        {
-                            graphics.DrawString(text2, font, textBrush, new PointF(lPos, tPos));
-                            graphics.DrawString(text2, font, shadowBrush, new PointF(lPos + effectOffset, tPos + effectOffset));
-                        }
-                        #endregion
+                        graphics.DrawString(TextToAdd, font, textBrush, new PointF(lPos, tPos), format);
+                        graphics.DrawString(TextToAdd, font, shadowBrush, new PointF(lPos + effectOffset, tPos + effectOffset), format);
                     }
+                    #endregion
 
-                    //save to disk
-                    image.Save(outPutFilePath);
+                    #region  Imprime le texte en bas à gauche
+                    //font size
+                    fontSize = image.Size.Width * (TextSizeFactor / 100.0f);
+                    //Left Position
+                    lPos = (float)(image.Size.Width * 0.01);
+
+                    vOffset = fontSize * 1.3F;
+                    //Top Position
+                    tPos = image.Size.Height - vOffset;
+                    //Offset of the drop shadow effect
+                    effectOffset = fontSize / 20;
+                    //draw the text on the image
+                    using (Font font = new Font("Verdana", fontSize, FontStyle.Regular, GraphicsUnit.Pixel))
+                    using (SolidBrush textBrush = new SolidBrush(TextColorLeft), shadowBrush = new SolidBrush(TextShadowLeft))
+                    {
+                        graphics.DrawString(eventText, font, textBrush, new PointF(lPos, tPos));
+                        graphics.DrawString(eventText, font, shadowBrush, new PointF(lPos + effectOffset, tPos + effectOffset));
+                    }
+                    #endregion
                 }
 
-                return outPutFilePath;
+                //save to disk
+                image.Save(outPutFilePath);
             }
-            catch (Exception ex)
-            {
-                throw ex;
-            }
+
+            return outPutFilePath;
         }
     }
 }
