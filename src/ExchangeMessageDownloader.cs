@@ -35,11 +35,10 @@ namespace Jaltevo.PhotoBooth.WinForm
         {
             var results = new List<Tuple<string, string, DateTime>>();
             var view = new ItemView(30);
-            string s = "Kind:email";
-            var r = Service.FindItems(WellKnownFolderName.Inbox, s, view);
+            var findResults = Service.FindItems(WellKnownFolderName.Inbox, "Kind:email", view);
             // With nothing in the Inbox, the "Done" folder is never looked up, so its absence only
             // throws once there is mail.
-            if (r.TotalCount == 0)
+            if (findResults.TotalCount == 0)
             {
                 LogStatus("Nothing found!");
                 return results;
@@ -48,7 +47,7 @@ namespace Jaltevo.PhotoBooth.WinForm
             // the message folder root are searched, up to 100.
             var done = GetChildFolders().Where(f => f.DisplayName == "Done").Select(f => f.Id).FirstOrDefault();
 			if (done==null) throw new Exception("Cannot find 'Done' Exchange folder...");
-            foreach (var message in r.Items)
+            foreach (var message in findResults.Items)
             {
                 if (message is EmailMessage)
                 {
@@ -103,14 +102,13 @@ namespace Jaltevo.PhotoBooth.WinForm
         {
             var results = new List<Tuple<string, string, DateTime>>();
             var view = new ItemView(1);
-            string s = "Kind:email";
-            var r = Service.FindItems(WellKnownFolderName.Inbox, s, view);
-            if (r.TotalCount == 0)
+            var findResults = Service.FindItems(WellKnownFolderName.Inbox, "Kind:email", view);
+            if (findResults.TotalCount == 0)
             {
                 LogStatus("Nothing found!");
                 return results;
             }
-            var email = (r.Items[0] as EmailMessage);
+            var email = (findResults.Items[0] as EmailMessage);
             email.Load(new PropertySet(ItemSchema.Attachments, EmailMessageSchema.Sender, ItemSchema.DateTimeSent));
             foreach (var a in email.Attachments)
             {
